@@ -128,3 +128,58 @@ public class VkUsuarioOperativo : BaseModel
     [Column("activo")]
     public bool Activo { get; set; } = true;
 }
+
+[Table("vk_auditoria_consultas")]
+public class VkAuditoriaConsulta : BaseModel
+{
+    [PrimaryKey("id", false)]
+    public Guid Id { get; set; }
+
+    [Column("empresa_id")]
+    public Guid EmpresaId { get; set; }
+
+    [Column("operador_id")]
+    public Guid? OperadorId { get; set; }
+
+    [Column("verificado_por_nombre")]
+    public string VerificadoPorNombre { get; set; } = string.Empty;
+
+    [Column("fecha_hora_consulta")]
+    public DateTime FechaHoraConsulta { get; set; }
+
+    [Column("telefono_destino")]
+    public string? TelefonoDestino { get; set; }
+
+    [Column("cedula_pagador")]
+    public string CedulaPagador { get; set; } = string.Empty;
+
+    [Column("telefono_pagador")]
+    public string TelefonoPagador { get; set; } = string.Empty;
+
+    [Column("referencia")]
+    public string Referencia { get; set; } = string.Empty;
+
+    [Column("fecha_pago")]
+    public string FechaPago { get; set; } = string.Empty;
+
+    [Column("importe")]
+    public decimal Importe { get; set; }
+
+    [Column("importe_texto")]
+    public string ImporteTexto { get; set; } = string.Empty;
+
+    [Column("banco_origen")]
+    public string BancoOrigen { get; set; } = string.Empty;
+
+    [Column("codigo_bdv")]
+    public int? CodigoBdv { get; set; }
+
+    [Column("mensaje_bdv")]
+    public string MensajeBdv { get; set; } = string.Empty;
+
+    [Column("estatus_http")]
+    public int EstatusHttp { get; set; }
+
+    [Column("estado_interno")]
+    public string EstadoInterno { get; set; } = string.Empty;
+}
