@@ -9,7 +9,7 @@ base=${1:-valnorio}
 command -v pg_lsclusters >/dev/null || { apt-get update && apt-get install -y postgresql; }
 pg_ctlcluster $(pg_lsclusters -h | head -n 1 | cut -d' ' -f1,2) start >/dev/null 2>&1 || true
 
-como_postgres() { (cd / && runuser -u postgres -- psql -v ON_ERROR_STOP=1 -qtA -c "$1"); }
+como_postgres() { (cd / && PGOPTIONS=--client-min-messages=warning runuser -u postgres -- psql -v ON_ERROR_STOP=1 -qtA -c "$1"); }
 como_postgres "SELECT 1 FROM pg_roles WHERE rolname = 'valnorio'" | grep -q 1 ||
     como_postgres "CREATE ROLE valnorio LOGIN PASSWORD 'valnorio'"
 [ "$2" = "--nueva" ] && como_postgres "DROP DATABASE IF EXISTS $base WITH (FORCE)"
