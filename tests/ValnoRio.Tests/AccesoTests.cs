@@ -89,6 +89,7 @@ public class AccesoTests(Programa programa) : PruebaConPrograma(programa)
         nav.NavigateTo("/maestro/panel");
         var panel = Render<PanelMaestro>();
         await panel.WaitForAssertionAsync(() => Assert.NotEmpty(panel.FindAll(".vk-company-selector")));
+        await panel.InvokeAsync(() => { });
         await Boton(panel, "Salir").ClickAsync(new());
         Assert.Equal(("/", null, null), (Ruta, Sesion.MaestroId, Sesion.EmpresaSeleccionadaId));
 
@@ -96,6 +97,7 @@ public class AccesoTests(Programa programa) : PruebaConPrograma(programa)
         nav.NavigateTo("/cajero/verificador");
         var caja = Render<VerificadorCaja>();
         await caja.WaitForAssertionAsync(() => Assert.Contains("Panadería El Sol", caja.Find(".vk-cajero-meta").TextContent));
+        await caja.InvokeAsync(() => { });
         await Boton(caja, "Salir").ClickAsync(new());
         Assert.Equal(("/", null, null), (Ruta, Sesion.OperadorId, Sesion.EmpresaOperadorId));
     }

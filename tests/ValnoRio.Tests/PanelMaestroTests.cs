@@ -12,6 +12,7 @@ public class PanelMaestroTests(Programa programa) : PruebaConPrograma(programa)
         var panel = Render<PanelMaestro>();
         if (conEmpresas)
             await panel.WaitForAssertionAsync(() => Assert.NotEmpty(panel.FindAll(".vk-company-selector")));
+        await panel.InvokeAsync(() => { }); // tras el último render de la carga
         return panel;
     }
 
@@ -62,13 +63,13 @@ public class PanelMaestroTests(Programa programa) : PruebaConPrograma(programa)
         Assert.Equal(segunda.Id, Sesion.EmpresaSeleccionadaId);
 
         await Boton(panel, "Empresas").ClickAsync(new());
-        await panel.FindAll("button.vk-btn-edit")[1].ClickAsync(new());
+        await BotonDe(panel, ".vk-card", "Empresa Dos", "button.vk-btn-edit").ClickAsync(new());
         Campo(panel, "Ej: Panadería El Sol C.A.").Change("Empresa Dos C.A.");
         await Boton(panel, "ACTUALIZAR EMPRESA").ClickAsync(new());
         Assert.Equal("Empresa Dos C.A.", (await Supabase.From<VkEmpresa>().Where(x => x.Id == segunda.Id).Get()).Models.Single().RazonSocial);
 
         await Boton(panel, "Empresas").ClickAsync(new());
-        await panel.FindAll("button.vk-btn-delete")[0].ClickAsync(new());
+        await BotonDe(panel, ".vk-card", "Empresa Uno", "button.vk-btn-delete").ClickAsync(new());
         await Boton(panel, "SÍ, ELIMINAR").ClickAsync(new());
 
         Assert.Empty((await Supabase.From<VkEmpresa>().Where(x => x.Id == primera.Id).Get()).Models);
@@ -108,18 +109,18 @@ public class PanelMaestroTests(Programa programa) : PruebaConPrograma(programa)
         var nuevo = (await Supabase.From<VkUsuarioOperativo>().Where(x => x.Username == usuario.ToLower()).Get()).Models.Single();
         Assert.Equal("Caja Principal", nuevo.IdentificadorCaja);
 
-        await panel.FindAll("button.vk-btn-edit")[1].ClickAsync(new());
+        await BotonDe(panel, ".vk-op-card", nuevo.Username, "button.vk-btn-edit").ClickAsync(new());
         Campo(panel, "Ej: María Pérez").Change("Luis Pérez");
         await Boton(panel, "ACTUALIZAR OPERADOR").ClickAsync(new());
-        await panel.FindAll("button.vk-btn-toggle")[1].ClickAsync(new());
+        await BotonDe(panel, ".vk-op-card", nuevo.Username, "button.vk-btn-toggle").ClickAsync(new());
         nuevo = (await Supabase.From<VkUsuarioOperativo>().Where(x => x.Id == nuevo.Id).Get()).Models.Single();
         Assert.Equal(("Luis Pérez", false), (nuevo.NombreCajero, nuevo.Activo));
-        Assert.Equal("BLOQUEADO", panel.FindAll("button.vk-btn-toggle")[1].TextContent);
+        Assert.Equal("BLOQUEADO", BotonDe(panel, ".vk-op-card", nuevo.Username, "button.vk-btn-toggle").TextContent);
 
-        await panel.FindAll("button.vk-btn-delete")[0].ClickAsync(new());
+        await BotonDe(panel, ".vk-op-card", conPagos.Username, "button.vk-btn-delete").ClickAsync(new());
         await Boton(panel, "SÍ, ELIMINAR").ClickAsync(new());
-        Assert.StartsWith("Este cajero ya tiene pagos verificados", panel.Markup[panel.Markup.IndexOf("Este cajero")..]);
-        await panel.FindAll("button.vk-btn-delete")[1].ClickAsync(new());
+        Assert.StartsWith("Este cajero ya tiene pagos verificados", Aviso(panel));
+        await BotonDe(panel, ".vk-op-card", nuevo.Username, "button.vk-btn-delete").ClickAsync(new());
         await Boton(panel, "SÍ, ELIMINAR").ClickAsync(new());
         Assert.Equal(new[] { conPagos.Id }, (await Supabase.From<VkUsuarioOperativo>().Where(x => x.EmpresaId == empresa.Id).Get()).Models.Select(c => c.Id));
     }

@@ -102,6 +102,10 @@ public abstract class PruebaConPrograma : BunitContext
     protected static IElement Boton<T>(IRenderedComponent<T> pagina, string texto) where T : IComponent =>
         pagina.FindAll("button").First(b => b.TextContent.Contains(texto));
 
+    // El botón de la tarjeta (empresa o cajero) que contiene el texto dado.
+    protected static IElement BotonDe<T>(IRenderedComponent<T> pagina, string tarjeta, string texto, string boton) where T : IComponent =>
+        pagina.FindAll(tarjeta).First(t => t.TextContent.Contains(texto)).QuerySelector(boton)!;
+
     protected static IElement Campo<T>(IRenderedComponent<T> pagina, string placeholder) where T : IComponent =>
         pagina.Find($"input[placeholder='{placeholder}']");
 

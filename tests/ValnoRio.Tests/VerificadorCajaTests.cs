@@ -19,6 +19,7 @@ public class VerificadorCajaTests(Programa programa) : PruebaConPrograma(program
         Services.GetRequiredService<NavigationManager>().NavigateTo("/cajero/verificador");
         var caja = Render<VerificadorCaja>();
         await caja.WaitForAssertionAsync(() => Assert.Contains(_empresa.RazonSocial, caja.Find(".vk-cajero-meta").TextContent));
+        await caja.InvokeAsync(() => { }); // tras el último render de la carga
         return caja;
     }
 
