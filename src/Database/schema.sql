@@ -14,7 +14,7 @@ CREATE TABLE vk_usuarios_maestros (
 -- Al eliminar una empresa se eliminan sus cajeros y su historial de consultas.
 CREATE TABLE vk_empresas (
     id uuid PRIMARY KEY DEFAULT gen_random_uuid(),
-    maestro_id uuid NOT NULL REFERENCES vk_usuarios_maestros (id) ON DELETE CASCADE,
+    maestro_id uuid NOT NULL REFERENCES vk_usuarios_maestros (id),
     erp_empresa_id uuid,
     razon_social text NOT NULL,
     rif text NOT NULL,

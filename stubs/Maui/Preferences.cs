@@ -18,6 +18,8 @@ public static class Preferences
 
     private class PreferenciasEnArchivo : IPreferences
     {
+        private readonly Lock _cerrojo = new();
+
         private static string Ruta => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
             Assembly.GetEntryAssembly()?.GetName().Name ?? "Maui", "preferences.json");
 
@@ -26,7 +28,7 @@ public static class Preferences
 
         public void Set<T>(string key, T value)
         {
-            lock (this)
+            lock (_cerrojo)
             {
                 var valores = Leer();
                 valores[key] = JsonSerializer.SerializeToElement(value);

@@ -38,9 +38,10 @@ public class Table<T>(NpgsqlDataSource baseDeDatos) where T : BaseModel, new()
         return Ejecutar($"SELECT * FROM {NombreTabla}{Condicion(valores)}", valores);
     }
 
+    // Una fecha que el modelo nunca asignó (created_at) queda al valor por defecto de la base, como el id.
     public Task<ModeledResponse<T>> Insert(T model)
     {
-        var columnas = Columnas.Where(c => c.Insertable).ToList();
+        var columnas = Columnas.Where(c => c.Insertable && c.Propiedad.GetValue(model) is not DateTime { Ticks: 0 }).ToList();
         var marcas = columnas.Select((_, i) => $"${i + 1}");
         return Ejecutar($"INSERT INTO {NombreTabla} ({string.Join(", ", columnas.Select(c => c.Nombre))}) VALUES ({string.Join(", ", marcas)}) RETURNING *",
             columnas.Select(c => c.Propiedad.GetValue(model)).ToList());
@@ -92,14 +93,18 @@ public class Table<T>(NpgsqlDataSource baseDeDatos) where T : BaseModel, new()
 
     private string Condicion(List<object?> valores)
     {
-        if (_filtros.Count == 0) return "";
-        var partes = _filtros.Select(f =>
+        var partes = new List<string>();
+        foreach (var (columna, valor) in _filtros)
         {
-            if (f.Valor == null) return $"{f.Columna} IS NULL";
-            valores.Add(f.Valor);
-            return $"{f.Columna} = ${valores.Count}";
-        });
-        return " WHERE " + string.Join(" AND ", partes.ToList());
+            if (valor == null)
+            {
+                partes.Add($"{columna} IS NULL");
+                continue;
+            }
+            valores.Add(valor);
+            partes.Add($"{columna} = ${valores.Count}");
+        }
+        return partes.Count == 0 ? "" : " WHERE " + string.Join(" AND ", partes);
     }
 
     private async Task<ModeledResponse<T>> Ejecutar(string sql, List<object?> valores)

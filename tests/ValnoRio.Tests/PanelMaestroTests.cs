@@ -84,12 +84,7 @@ public class PanelMaestroTests(Programa programa) : PruebaConPrograma(programa)
         var maestro = await CrearMaestro();
         var empresa = await CrearEmpresa(maestro);
         var conPagos = await CrearCajero(empresa);
-        await Supabase.From<VkAuditoriaConsulta>().Insert(new VkAuditoriaConsulta
-        {
-            EmpresaId = empresa.Id, OperadorId = conPagos.Id, VerificadoPorNombre = "Caja 01 (Ana)", FechaHoraConsulta = DateTime.UtcNow,
-            CedulaPagador = "V1", TelefonoPagador = "04140000000", Referencia = "1", FechaPago = "2026-12-10", Importe = 1,
-            ImporteTexto = "1.00", BancoOrigen = "0102", MensajeBdv = "", EstadoInterno = "APROBADO"
-        });
+        await RegistrarPagoDeCajero(empresa, conPagos);
         var panel = await Panel(maestro);
         await Boton(panel, "Cajeros").ClickAsync(new());
 
@@ -160,12 +155,7 @@ public class PanelMaestroTests(Programa programa) : PruebaConPrograma(programa)
         var maestro = await CrearMaestro();
         var empresa = await CrearEmpresa(maestro);
         var cajero = await CrearCajero(empresa);
-        await Supabase.From<VkAuditoriaConsulta>().Insert(new VkAuditoriaConsulta
-        {
-            EmpresaId = empresa.Id, OperadorId = cajero.Id, VerificadoPorNombre = "Caja 01 (Ana)", FechaHoraConsulta = DateTime.UtcNow,
-            TelefonoDestino = "04261112233 (Caja 2)", CedulaPagador = "E84123456", TelefonoPagador = "04165550011", Referencia = "001122334",
-            FechaPago = "2026-12-11", Importe = 1200m, ImporteTexto = "1200.00", BancoOrigen = "0102", MensajeBdv = "", EstadoInterno = "APROBADO"
-        });
+        await RegistrarPagoDeCajero(empresa, cajero);
         var panel = await Panel(maestro);
         await Verificar(panel, Pago.Banesco);
         await Verificar(panel, Pago.Mercantil);

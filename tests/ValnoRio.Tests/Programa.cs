@@ -96,6 +96,15 @@ public abstract class PruebaConPrograma : BunitContext
             EmpresaId = empresa.Id, NombreCajero = "Ana", IdentificadorCaja = "Caja 01", Username = Unico("c"), PinAcceso = "654321", Activo = activo
         })).Models.Single();
 
+    // Un pago de 1200 Bs. al receptor "Caja 2" que el cajero ya verificó hoy.
+    protected Task RegistrarPagoDeCajero(VkEmpresa empresa, VkUsuarioOperativo cajero) =>
+        Supabase.From<VkAuditoriaConsulta>().Insert(new VkAuditoriaConsulta
+        {
+            EmpresaId = empresa.Id, OperadorId = cajero.Id, VerificadoPorNombre = "Caja 01 (Ana)", FechaHoraConsulta = DateTime.UtcNow,
+            TelefonoDestino = "04261112233 (Caja 2)", CedulaPagador = "E84123456", TelefonoPagador = "04165550011", Referencia = "001122334",
+            FechaPago = "2026-12-11", Importe = 1200m, ImporteTexto = "1200.00", BancoOrigen = "0102", MensajeBdv = "", EstadoInterno = "APROBADO"
+        });
+
     protected async Task<List<VkAuditoriaConsulta>> Consultas(VkEmpresa empresa) =>
         (await Supabase.From<VkAuditoriaConsulta>().Where(x => x.EmpresaId == empresa.Id).Get()).Models;
 
