@@ -1,7 +1,6 @@
 // Stand-in de la API de Conciliación de Banco de Venezuela: POST getMovement con el X-API-Key de la empresa.
-// Busca el pago consultado entre los pagos recibidos de esa key en pagos.json (o el archivo que diga
-// BDV_PAGOS_ARCHIVO): responde code 1000 con el pago si coincide en todos sus datos, 1010 si no;
-// una key desconocida se rechaza con HTTP 401.
+// Busca el pago consultado entre los pagos recibidos de esa key en pagos.json: responde code 1000 con el pago si
+// coincide en todos sus datos, 1010 si no; una key desconocida se rechaza con HTTP 401.
 using System.Globalization;
 using System.Text.Json;
 
@@ -23,8 +22,8 @@ public static class ApiBdv
     public static WebApplication Crear(string[] args)
     {
         var app = WebApplication.Create(args);
-        var archivo = Environment.GetEnvironmentVariable("BDV_PAGOS_ARCHIVO") ?? Path.Combine(AppContext.BaseDirectory, "pagos.json");
-        var pagosPorKey = JsonSerializer.Deserialize<Dictionary<string, List<PagoMovil>>>(File.ReadAllText(archivo), JsonSerializerOptions.Web)!;
+        var pagosPorKey = JsonSerializer.Deserialize<Dictionary<string, List<PagoMovil>>>(
+            File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "pagos.json")), JsonSerializerOptions.Web)!;
 
         app.MapPost("/getMovement", (HttpRequest solicitud, PagoMovil consulta) =>
         {

@@ -19,13 +19,13 @@ namespace Microsoft.Maui
 
     public class PropertyMapper<TVirtualView, TViewHandler>
     {
-        private readonly List<(string Clave, Action<TViewHandler, TVirtualView> Metodo)> _mapeos = new();
+        private readonly List<Action<TViewHandler, TVirtualView>> _mapeos = new();
 
-        public void AppendToMapping(string key, Action<TViewHandler, TVirtualView> method) => _mapeos.Add((key, method));
+        public void AppendToMapping(string key, Action<TViewHandler, TVirtualView> method) => _mapeos.Add(method);
 
         internal void Aplicar(TViewHandler handler, TVirtualView view)
         {
-            foreach (var (_, metodo) in _mapeos)
+            foreach (var metodo in _mapeos)
                 metodo(handler, view);
         }
     }

@@ -69,12 +69,9 @@ public class Table<T>(NpgsqlDataSource baseDeDatos) where T : BaseModel, new()
             AgregarFiltro(y.Left);
             AgregarFiltro(y.Right);
         }
-        else if (expresion is BinaryExpression { NodeType: ExpressionType.Equal } igual)
+        else if (expresion is BinaryExpression { NodeType: ExpressionType.Equal } igual && NombreColumna(igual.Left) is { } columna)
         {
-            var (columna, valor) = NombreColumna(igual.Left) is { } izquierda
-                ? (izquierda, igual.Right)
-                : (NombreColumna(igual.Right) ?? throw new NotSupportedException($"Filtro sin columna: {expresion}"), igual.Left);
-            _filtros.Add((columna, Expression.Lambda(valor).Compile().DynamicInvoke()));
+            _filtros.Add((columna, Expression.Lambda(igual.Right).Compile().DynamicInvoke()));
         }
         else
         {
