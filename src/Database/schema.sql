@@ -55,3 +55,7 @@ CREATE TABLE vk_auditoria_consultas (
     estatus_http integer NOT NULL,
     estado_interno text NOT NULL
 );
+
+-- Un pago (banco, referencia y fecha) se aprueba una sola vez por empresa, aunque dos cajeros lo verifiquen a la vez.
+CREATE UNIQUE INDEX vk_auditoria_consultas_aprobado_unico ON vk_auditoria_consultas (empresa_id, banco_origen, referencia, fecha_pago)
+    WHERE estado_interno = 'APROBADO';

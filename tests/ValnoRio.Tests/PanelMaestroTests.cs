@@ -127,6 +127,8 @@ public class PanelMaestroTests(Programa programa) : PruebaConPrograma(programa)
         var empresa = await CrearEmpresa(maestro);
         var panel = await Panel(maestro);
 
+        await Verificar(panel, Pago.Banesco with { Monto = "1500000000000" });
+        Assert.Contains("No se pudo completar la verificación", Aviso(panel));
         await Verificar(panel, Pago.Banesco);
         Assert.StartsWith("✓ PAGO VERIFICADO EN BDV", Aviso(panel));
         Assert.Equal("", Campo(panel, "N° de referencia").GetAttribute("value"));

@@ -30,6 +30,8 @@ public class VerificadorCajaTests(Programa programa) : PruebaConPrograma(program
     {
         var caja = await Caja();
 
+        await Verificar(caja, Pago.Mercantil with { Monto = "825000000000000" });
+        Assert.Contains("No se pudo completar la verificación", Resultado(caja));
         await Verificar(caja, Pago.Mercantil);
         Assert.StartsWith("✓ PAGO MÓVIL VERIFICADO", Resultado(caja));
         Assert.Equal(("", "1", 82.50m.ToString("N2")),

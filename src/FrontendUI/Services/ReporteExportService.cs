@@ -21,7 +21,7 @@ public class ReporteExportService
             var monto = p.Importe.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
             var telef = p.TelefonoDestino ?? "-";
             var bancoNombre = BancosVenezuela.ObtenerNombreCorto(p.BancoOrigen);
-            csv.AppendLine($"{fecha};{p.VerificadoPorNombre};{telef};{p.Referencia};{monto};{p.CedulaPagador};{p.TelefonoPagador};{bancoNombre};{p.EstadoInterno}");
+            csv.AppendLine($"{fecha};{CampoCsv(p.VerificadoPorNombre)};{CampoCsv(telef)};{CampoCsv(p.Referencia)};{monto};{CampoCsv(p.CedulaPagador)};{CampoCsv(p.TelefonoPagador)};{bancoNombre};{p.EstadoInterno}");
         }
 
         var nombreArchivo = $"ValnoRio_Cierre_{DateTime.Now:yyyyMMdd_HHmm}.csv";
@@ -142,6 +142,10 @@ public class ReporteExportService
         await AbrirOCompartirArchivoAsync(rutaArchivo, $"Reporte PDF - {nombreEmpresa}");
     }
 
+    // Un valor con ';', comillas o saltos de línea va entre comillas (las suyas dobladas) para no romper la fila
+    private static string CampoCsv(string? valor) =>
+        valor != null && valor.IndexOfAny(new[] { ';', '"', '\r', '\n' }) >= 0 ? "\"" + valor.Replace("\"", "\"\"") + "\"" : valor ?? "";
+
     private static string ObtenerRutaGuardado(string nombreArchivo)
     {
         var carpeta = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "ValnoRio_Reportes");
@@ -155,7 +159,7 @@ public class ReporteExportService
         {
             FileName = rutaArchivo,
             UseShellExecute = true
-        });
+        })?.Dispose();
         await Task.CompletedTask;
     }
 }

@@ -157,7 +157,15 @@ builder.Services.AddSingleton<ReporteExportService>();
 											return;
 										_barraOcultada = true;
 										OcultarBarraDuplicadaMaui(window);
-										AplicarTemaBarraWindows(Preferences.Default.Get("vk_tema_claro", false));
+										try
+										{
+											esClaro = Preferences.Default.Get("vk_tema_claro", false);
+										}
+										catch
+										{
+											// Sin preferencias disponibles se conserva el tema leído al crear la ventana
+										}
+										AplicarTemaBarraWindows(esClaro);
 										await Task.Delay(150);
 										window.DispatcherQueue.TryEnqueue(() => OcultarBarraDuplicadaMaui(window));
 									};

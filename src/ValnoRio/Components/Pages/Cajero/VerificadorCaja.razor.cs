@@ -550,85 +550,94 @@ public class VerificadorCaja : ComponentBase
         EstadoResultado = "";
         StateHasChanged();
 
-        // 1. Validar Bloqueo Administrativo (SOBERANO)
-        var usrResponse = await SupabaseClient.From<VkUsuarioOperativo>()
-            .Where(x => x.Id == AppState.OperadorId)
-            .Get();
-
-        var usrDb = usrResponse.Models.FirstOrDefault();
-        if (usrDb == null || !usrDb.Activo)
+        try
         {
-            AppState.CerrarSesion();
-            Nav.NavigateTo("/", forceLoad: false);
-            return;
-        }
+            // 1. Validar Bloqueo Administrativo (SOBERANO)
+            var usrResponse = await SupabaseClient.From<VkUsuarioOperativo>()
+                .Where(x => x.Id == AppState.OperadorId)
+                .Get();
 
-        string fechaStr = FechaPago.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
-        string cedulaOriginal = $"{LetraCedula}{NumeroCedula.Trim()}";
-        string telefonoOriginal = TelefonoPagador.Trim();
+            var usrDb = usrResponse.Models.FirstOrDefault();
+            if (usrDb == null || !usrDb.Activo)
+            {
+                AppState.CerrarSesion();
+                Nav.NavigateTo("/", forceLoad: false);
+                return;
+            }
 
-        // === DECISIÓN SOBERANA POR CHECKBOX UBII ===
-        string cedulaConsulta = EsPagoUbii ? UbiiRif : cedulaOriginal;
-        string telefonoConsulta = EsPagoUbii ? UbiiTelefono : telefonoOriginal;
-        string bancoConsulta = EsPagoUbii ? UbiiBanco : BancoOrigen;
+            string fechaStr = FechaPago.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+            string cedulaOriginal = $"{LetraCedula}{NumeroCedula.Trim()}";
+            string telefonoOriginal = TelefonoPagador.Trim();
 
-        // 2. Análisis Anti-Fraude / Duplicado de Cajero
-        var dupResponse = await SupabaseClient.From<VkAuditoriaConsulta>()
-            .Where(x => x.EmpresaId == EmpresaAsignada.Id &&
-                        x.BancoOrigen == bancoConsulta &&
-                        x.Referencia == Referencia.Trim() &&
-                        x.FechaPago == fechaStr &&
-                        x.EstadoInterno == "APROBADO")
-            .Get();
+            // === DECISIÓN SOBERANA POR CHECKBOX UBII ===
+            string cedulaConsulta = EsPagoUbii ? UbiiRif : cedulaOriginal;
+            string telefonoConsulta = EsPagoUbii ? UbiiTelefono : telefonoOriginal;
+            string bancoConsulta = EsPagoUbii ? UbiiBanco : BancoOrigen;
 
-        var logExistente = dupResponse.Models.FirstOrDefault();
+            // 2. Análisis Anti-Fraude / Duplicado de Cajero
+            var dupResponse = await SupabaseClient.From<VkAuditoriaConsulta>()
+                .Where(x => x.EmpresaId == EmpresaAsignada.Id &&
+                            x.BancoOrigen == bancoConsulta &&
+                            x.Referencia == Referencia.Trim() &&
+                            x.FechaPago == fechaStr &&
+                            x.EstadoInterno == "APROBADO")
+                .Get();
 
-        if (logExistente != null)
-        {
-            EstadoResultado = "DUPLICADO";
-            MensajeResultado = $"Este pago ya fue verificado por {logExistente.VerificadoPorNombre} a las {logExistente.FechaHoraConsulta.ToLocalTime():hh:mm tt}.";
+            var logExistente = dupResponse.Models.FirstOrDefault();
 
-            // GUARDAR AUDITORÍA ORGÁNICA DUPLICADO
-            await GuardarLogAuditoria(fechaStr, cedulaOriginal, telefonoOriginal, bancoConsulta, Monto!.Value.ToString("0.00", CultureInfo.InvariantCulture), 1000, MensajeResultado, 200, "DUPLICADO");
+            if (logExistente != null)
+            {
+                EstadoResultado = "DUPLICADO";
+                MensajeResultado = $"Este pago ya fue verificado por {logExistente.VerificadoPorNombre} a las {logExistente.FechaHoraConsulta.ToLocalTime():hh:mm tt}.";
+
+                // GUARDAR AUDITORÍA ORGÁNICA DUPLICADO
+                await GuardarLogAuditoria(fechaStr, cedulaOriginal, telefonoOriginal, bancoConsulta, Monto!.Value.ToString("0.00", CultureInfo.InvariantCulture), 1000, MensajeResultado, 200, "DUPLICADO");
             
+                Consultando = false;
+                return;
+            }
+
+            // 3. Ejecutar Conciliación BDV Real
+            var (exitoBdv, estadoInterno, codBdv, msgBdv, httpStatus, importeTxt) = await BdvService.ConsultarPagoBdvAsync(
+                EmpresaAsignada.BdvApiKey,
+                TelefonoDestinoSeleccionado,
+                cedulaConsulta,
+                telefonoConsulta,
+                Referencia,
+                FechaPago,
+                Monto.Value,
+                bancoConsulta,
+                EmpresaAsignada.ModoProduccion);
+
+            // Blindaje preventivo contra el estado hardcodeado erroneo "ERROR_CONTRATO"
+            string estadoPantalla = (estadoInterno == "ERROR_CONTRATO") ? "ERROR" : estadoInterno;
+
+            EstadoResultado = estadoPantalla;
+            MensajeResultado = msgBdv;
+
+            // 4. Registrar Log de la consulta con el estado original devuelto por BDV
+            await GuardarLogAuditoria(fechaStr, cedulaOriginal, telefonoOriginal, bancoConsulta, importeTxt, codBdv, msgBdv, httpStatus, estadoInterno);
+
+            if (exitoBdv)
+            {
+                // Limpiar formulario para el siguiente pago del cajero
+                NumeroCedula = "";
+                TelefonoPagador = "";
+                Referencia = "";
+                Monto = null;
+                FechaPago = DateTime.Today;
+                EsPagoUbii = false; 
+                await CargarMiCierreDeHoy();
+            }
+
             Consultando = false;
-            return;
         }
-
-        // 3. Ejecutar Conciliación BDV Real
-        var (exitoBdv, estadoInterno, codBdv, msgBdv, httpStatus, importeTxt) = await BdvService.ConsultarPagoBdvAsync(
-            EmpresaAsignada.BdvApiKey,
-            TelefonoDestinoSeleccionado,
-            cedulaConsulta,
-            telefonoConsulta,
-            Referencia,
-            FechaPago,
-            Monto.Value,
-            bancoConsulta,
-            EmpresaAsignada.ModoProduccion);
-
-        // Blindaje preventivo contra el estado hardcodeado erroneo "ERROR_CONTRATO"
-        string estadoPantalla = (estadoInterno == "ERROR_CONTRATO") ? "ERROR" : estadoInterno;
-
-        EstadoResultado = estadoPantalla;
-        MensajeResultado = msgBdv;
-
-        // 4. Registrar Log de la consulta con el estado original devuelto por BDV
-        await GuardarLogAuditoria(fechaStr, cedulaOriginal, telefonoOriginal, bancoConsulta, importeTxt, codBdv, msgBdv, httpStatus, estadoInterno);
-
-        if (exitoBdv)
+        catch (Exception ex)
         {
-            // Limpiar formulario para el siguiente pago del cajero
-            NumeroCedula = "";
-            TelefonoPagador = "";
-            Referencia = "";
-            Monto = null;
-            FechaPago = DateTime.Today;
-            EsPagoUbii = false; 
-            await CargarMiCierreDeHoy();
+            EstadoResultado = "ERROR";
+            MensajeResultado = "No se pudo completar la verificación: " + ex.Message;
         }
-
-        Consultando = false;
+        finally { Consultando = false; }
     }
 
     private async Task GuardarLogAuditoria(string fechaStr, string cedulaOriginal, string telefonoOriginal, string bancoRegistrado, string importeTxt, int? codBdv, string msgBdv, int httpStatus, string estadoInt)

@@ -1577,7 +1577,7 @@ namespace ValnoRio.Components.Pages.Maestro
             MensajeOperador = "";
             if (EmpresaActiva == null) return;
 
-            if (string.IsNullOrWhiteSpace(FormOpNombre) || string.IsNullOrWhiteSpace(FormOpUser) || FormOpPin.Trim().Length != 6)
+            if (string.IsNullOrWhiteSpace(FormOpNombre) || string.IsNullOrWhiteSpace(FormOpUser) || FormOpPin.Trim().Length != 6 || !FormOpPin.Trim().All(char.IsDigit))
             {
                 MensajeOperador = "Completa el nombre, usuario y un PIN exacto de 6 dígitos.";
                 return;
@@ -1632,7 +1632,15 @@ namespace ValnoRio.Components.Pages.Maestro
         private async Task AlternarEstadoOperador(VkUsuarioOperativo op)
         {
             op.Activo = !op.Activo;
-            await SupabaseClient.From<VkUsuarioOperativo>().Update(op);
+            try
+            {
+                await SupabaseClient.From<VkUsuarioOperativo>().Update(op);
+            }
+            catch
+            {
+                op.Activo = !op.Activo;
+                MensajeOperador = "No se pudo cambiar el estado del cajero. Verifica tu conexión e intenta nuevamente.";
+            }
         }
 
         private void ConfirmarEliminacionOperador(VkUsuarioOperativo op)
@@ -1659,10 +1667,17 @@ namespace ValnoRio.Components.Pages.Maestro
                 OperadorAEliminar = null;
                 await CargarOperadoresEmpresa();
             }
-            catch
+            catch (Exception ex)
             {
                 OperadorAEliminar = null;
-                MensajeOperador = "Este cajero ya tiene pagos verificados en el historial. Para conservar tu auditoría, usa el botón BLOQUEADO en lugar de eliminarlo.";
+                if (ex.Message.Contains("23503") || ex.Message.Contains("foreign key"))
+                {
+                    MensajeOperador = "Este cajero ya tiene pagos verificados en el historial. Para conservar tu auditoría, usa el botón BLOQUEADO en lugar de eliminarlo.";
+                }
+                else
+                {
+                    MensajeOperador = "No se pudo eliminar el cajero. Verifica tu conexión e intenta nuevamente.";
+                }
             }
             finally { EliminandoOperador = false; }
         }
@@ -1790,62 +1805,71 @@ namespace ValnoRio.Components.Pages.Maestro
 
             ConsultandoBanco = true;
             EstadoVerificacion = "";
-            string fechaStr = VerifFecha.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
-
-            string cedulaOriginal = VerifLetra + VerifCedula.Trim();
-            string telefonoOriginal = VerifTelefono.Trim();
-
-            string cedulaConsulta = VerifEsUbii ? UbiiRif : cedulaOriginal;
-            string telefonoConsulta = VerifEsUbii ? UbiiTelefono : telefonoOriginal;
-            string bancoConsulta = VerifEsUbii ? UbiiBanco : VerifBanco;
-
-            var duplicado = (await SupabaseClient.From<VkAuditoriaConsulta>()
-                .Where(x => x.EmpresaId == EmpresaActiva.Id && x.BancoOrigen == bancoConsulta && x.Referencia == VerifReferencia.Trim() && x.FechaPago == fechaStr && x.EstadoInterno == "APROBADO")
-                .Get()).Models.FirstOrDefault();
-
-            if (duplicado != null)
+            try
             {
-                EstadoVerificacion = "DUPLICADO";
-                MensajeVerificacion = $"Este pago ya fue verificado previamente por: {duplicado.VerificadoPorNombre}.";
+                string fechaStr = VerifFecha.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+
+                string cedulaOriginal = VerifLetra + VerifCedula.Trim();
+                string telefonoOriginal = VerifTelefono.Trim();
+
+                string cedulaConsulta = VerifEsUbii ? UbiiRif : cedulaOriginal;
+                string telefonoConsulta = VerifEsUbii ? UbiiTelefono : telefonoOriginal;
+                string bancoConsulta = VerifEsUbii ? UbiiBanco : VerifBanco;
+
+                var duplicado = (await SupabaseClient.From<VkAuditoriaConsulta>()
+                    .Where(x => x.EmpresaId == EmpresaActiva.Id && x.BancoOrigen == bancoConsulta && x.Referencia == VerifReferencia.Trim() && x.FechaPago == fechaStr && x.EstadoInterno == "APROBADO")
+                    .Get()).Models.FirstOrDefault();
+
+                if (duplicado != null)
+                {
+                    EstadoVerificacion = "DUPLICADO";
+                    MensajeVerificacion = $"Este pago ya fue verificado previamente por: {duplicado.VerificadoPorNombre}.";
+                    ConsultandoBanco = false;
+                    return;
+                }
+
+                var res = await BdvService.ConsultarPagoBdvAsync(EmpresaActiva.BdvApiKey, VerifTelefonoDestino, cedulaConsulta, telefonoConsulta, VerifReferencia, VerifFecha, VerifMonto.Value, bancoConsulta, EmpresaActiva.ModoProduccion);
+                EstadoVerificacion = res.Estado == "ERROR_CONTRATO" ? "ERROR" : res.Estado;
+                MensajeVerificacion = res.Mensaje;
+
+                var receptorSeleccionado = ReceptoresEmpresaActiva.FirstOrDefault(x => x.Numero == VerifTelefonoDestino);
+
+                var registro = new VkAuditoriaConsulta
+                {
+                    EmpresaId = EmpresaActiva.Id,
+                    OperadorId = null,
+                    VerificadoPorNombre = "Maestro (" + AppState.NombreMaestro + ")",
+                    FechaHoraConsulta = DateTime.UtcNow,
+                    TelefonoDestino = receptorSeleccionado?.TextoCortoAuditoria ?? VerifTelefonoDestino,
+                    CedulaPagador = cedulaOriginal,
+                    TelefonoPagador = telefonoOriginal,
+                    Referencia = VerifReferencia.Trim(),
+                    FechaPago = fechaStr,
+                    Importe = VerifMonto.Value,
+                    ImporteTexto = res.ImporteTexto,
+                    BancoOrigen = bancoConsulta,
+                    CodigoBdv = res.CodigoBdv,
+                    MensajeBdv = res.Mensaje,
+                    EstatusHttp = res.Status,
+                    EstadoInterno = res.Estado
+                };
+
+                await SupabaseClient.From<VkAuditoriaConsulta>().Insert(registro);
+
+                if (res.Exito)
+                {
+                    VerifCedula = ""; VerifTelefono = ""; VerifReferencia = ""; VerifMonto = null; VerifFecha = DateTime.Today; VerifEsUbii = false;
+                }
+
+                await CargarConsultasEmpresa();
                 ConsultandoBanco = false;
-                return;
             }
-
-            var res = await BdvService.ConsultarPagoBdvAsync(EmpresaActiva.BdvApiKey, VerifTelefonoDestino, cedulaConsulta, telefonoConsulta, VerifReferencia, VerifFecha, VerifMonto.Value, bancoConsulta, EmpresaActiva.ModoProduccion);
-            EstadoVerificacion = res.Estado == "ERROR_CONTRATO" ? "ERROR" : res.Estado;
-            MensajeVerificacion = res.Mensaje;
-
-            var receptorSeleccionado = ReceptoresEmpresaActiva.FirstOrDefault(x => x.Numero == VerifTelefonoDestino);
-
-            var registro = new VkAuditoriaConsulta
+            catch (Exception ex)
             {
-                EmpresaId = EmpresaActiva.Id,
-                OperadorId = null,
-                VerificadoPorNombre = "Maestro (" + AppState.NombreMaestro + ")",
-                FechaHoraConsulta = DateTime.UtcNow,
-                TelefonoDestino = receptorSeleccionado?.TextoCortoAuditoria ?? VerifTelefonoDestino,
-                CedulaPagador = cedulaOriginal,
-                TelefonoPagador = telefonoOriginal,
-                Referencia = VerifReferencia.Trim(),
-                FechaPago = fechaStr,
-                Importe = VerifMonto.Value,
-                ImporteTexto = res.ImporteTexto,
-                BancoOrigen = bancoConsulta,
-                CodigoBdv = res.CodigoBdv,
-                MensajeBdv = res.Mensaje,
-                EstatusHttp = res.Status,
-                EstadoInterno = res.Estado
-            };
-
-            await SupabaseClient.From<VkAuditoriaConsulta>().Insert(registro);
-
-            if (res.Exito)
-            {
-                VerifCedula = ""; VerifTelefono = ""; VerifReferencia = ""; VerifMonto = null; VerifFecha = DateTime.Today; VerifEsUbii = false;
+                EstadoVerificacion = "ERROR";
+                MensajeVerificacion = "No se pudo completar la verificación: " + ex.Message;
             }
-
-            await CargarConsultasEmpresa();
-            ConsultandoBanco = false;
+            finally { ConsultandoBanco = false; }
         }
 
         // ==========================================
