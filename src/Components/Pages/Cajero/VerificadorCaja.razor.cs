@@ -592,8 +592,6 @@ public class VerificadorCaja : ComponentBase
 
                 // GUARDAR AUDITORÍA ORGÁNICA DUPLICADO
                 await GuardarLogAuditoria(fechaStr, cedulaOriginal, telefonoOriginal, bancoConsulta, Monto!.Value.ToString("0.00", CultureInfo.InvariantCulture), 1000, MensajeResultado, 200, "DUPLICADO");
-            
-                Consultando = false;
                 return;
             }
 
@@ -610,9 +608,7 @@ public class VerificadorCaja : ComponentBase
                 EmpresaAsignada.ModoProduccion);
 
             // Blindaje preventivo contra el estado hardcodeado erroneo "ERROR_CONTRATO"
-            string estadoPantalla = (estadoInterno == "ERROR_CONTRATO") ? "ERROR" : estadoInterno;
-
-            EstadoResultado = estadoPantalla;
+            EstadoResultado = estadoInterno == "ERROR_CONTRATO" ? "ERROR" : estadoInterno;
             MensajeResultado = msgBdv;
 
             // 4. Registrar Log de la consulta con el estado original devuelto por BDV
@@ -629,8 +625,6 @@ public class VerificadorCaja : ComponentBase
                 EsPagoUbii = false; 
                 await CargarMiCierreDeHoy();
             }
-
-            Consultando = false;
         }
         catch (Exception ex)
         {

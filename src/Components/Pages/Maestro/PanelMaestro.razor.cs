@@ -1824,7 +1824,6 @@ namespace ValnoRio.Components.Pages.Maestro
                 {
                     EstadoVerificacion = "DUPLICADO";
                     MensajeVerificacion = $"Este pago ya fue verificado previamente por: {duplicado.VerificadoPorNombre}.";
-                    ConsultandoBanco = false;
                     return;
                 }
 
@@ -1862,7 +1861,6 @@ namespace ValnoRio.Components.Pages.Maestro
                 }
 
                 await CargarConsultasEmpresa();
-                ConsultandoBanco = false;
             }
             catch (Exception ex)
             {
