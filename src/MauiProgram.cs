@@ -130,7 +130,7 @@ builder.Services.AddSingleton<ReporteExportService>();
 								bool esClaro = false;
 								try
 								{
-									esClaro = Preferences.Default.Get("vk_tema_claro", false);
+									esClaro = Preferences.Default.Get(Components.Layout.MainLayout.PrefTemaKey, false);
 								}
 								catch
 								{
@@ -159,7 +159,7 @@ builder.Services.AddSingleton<ReporteExportService>();
 										OcultarBarraDuplicadaMaui(window);
 										try
 										{
-											esClaro = Preferences.Default.Get("vk_tema_claro", false);
+											esClaro = Preferences.Default.Get(Components.Layout.MainLayout.PrefTemaKey, false);
 										}
 										catch
 										{

@@ -5,7 +5,7 @@ namespace ValnoRio.Components.Layout;
 
 public partial class MainLayout : LayoutComponentBase
 {
-    private const string PrefTemaKey = "vk_tema_claro";
+    internal const string PrefTemaKey = "vk_tema_claro";
 
     // False = modo oscuro (predeterminado), True = modo claro.
     private bool EsModoClaro = false;

@@ -9,7 +9,7 @@ public class BdvConciliacionService
 {
     private const string UrlProduccion = "https://bdvconciliacion.banvenez.com/getMovement";
     private const string UrlPruebas = "https://bdvconciliacionqa.banvenez.com:444/getMovement/v2";
-    private const int CodigoPagoEncontrado = 1000;
+    public const int CodigoPagoEncontrado = 1000;
 
     private readonly HttpClient _http;
 

@@ -591,7 +591,7 @@ public class VerificadorCaja : ComponentBase
                 MensajeResultado = $"Este pago ya fue verificado por {logExistente.VerificadoPorNombre} a las {logExistente.FechaHoraConsulta.ToLocalTime():hh:mm tt}.";
 
                 // GUARDAR AUDITORÍA ORGÁNICA DUPLICADO
-                await GuardarLogAuditoria(fechaStr, cedulaOriginal, telefonoOriginal, bancoConsulta, Monto!.Value.ToString("0.00", CultureInfo.InvariantCulture), 1000, MensajeResultado, 200, "DUPLICADO");
+                await GuardarLogAuditoria(fechaStr, cedulaOriginal, telefonoOriginal, bancoConsulta, Monto!.Value.ToString("0.00", CultureInfo.InvariantCulture), BdvConciliacionService.CodigoPagoEncontrado, MensajeResultado, 200, "DUPLICADO");
                 return;
             }
 
