@@ -149,9 +149,9 @@ builder.Services.AddSingleton<ReporteExportService>();
 									appWindow.SetIcon(icoPath);
 
 								// Un único ajuste tardío (tras primer pintado; reintentos eliminaban el padding del HTML)
-								if (window.Content is Microsoft.UI.Xaml.FrameworkElement fe2)
+								if (window.Content is Microsoft.UI.Xaml.FrameworkElement contenidoVentana)
 								{
-									fe2.Loaded += async (_, _) =>
+									contenidoVentana.Loaded += async (_, _) =>
 									{
 										if (_barraOcultada)
 											return;
